@@ -40,6 +40,7 @@ namespace IDEA.TestRuns.DB
             };
 
             this.RegisterIndexTypes(typesWithIndex);
+            this.Configuration = new DbConfigurationManager(this);
         }
 
         void IDbContextBase.LoadCollection<TEntity, TProperty>(TEntity entity,

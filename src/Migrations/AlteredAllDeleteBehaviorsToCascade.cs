@@ -1,5 +1,5 @@
 using System;
-using IDEA.TestRun.DB;
+using IDEA.TestRuns.DB;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;

@@ -4,7 +4,6 @@ using IDEA.CommonModels.Extensions;
 using IDEA.CommonModels.TestRuns.Transport;
 using IDEA.CommonModels.Utilities;
 using IDEA.Databases.Models;
-using IDEA.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,7 @@
+namespace IDEA.CommonModels.Interfaces
+{
+    public interface IKeyData
+    {
+        int Id { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace IDEA.CommonModels
+{
+    public enum WorkerUserLevel
+    {
+        Operator,
+        Supervisor,
+        Administrator
+    }
+}

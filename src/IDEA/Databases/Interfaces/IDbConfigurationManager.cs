@@ -1,0 +1,16 @@
+namespace IDEA.Databases.Interfaces
+{
+    /// <summary>
+    /// The behaviour flags of a database context.
+    /// </summary>
+    public interface IDbConfigurationManager
+    {
+        bool LazyLoadingEnabled { get; set; }
+
+        bool ProxyCreationEnabled { get; set; }
+
+        bool AutoDetectChangesEnabled { get; set; }
+
+        bool ValidateOnSaveEnabled { get; set; }
+    }
+}

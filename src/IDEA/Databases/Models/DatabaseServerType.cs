@@ -1,0 +1,7 @@
+namespace IDEA.Databases.Models
+{
+    public enum DatabaseServerType
+    {
+        MySql
+    }
+}

@@ -1,0 +1,8 @@
+using IDEA.Databases.Interfaces;
+
+namespace IDEA.TestRuns.Interfaces
+{
+    public interface ITestRunDbContext : IDbContextBase
+    {
+    }
+}
