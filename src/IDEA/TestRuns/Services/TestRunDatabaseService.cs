@@ -380,7 +380,7 @@ namespace IDEA.TestRuns.Services
                 return null;
             }
             
-            return new TestRunQueryResult(query.MaxBy(tr => tr.StartTime));
+            return new TestRunQueryResult(query.OrderByDescending(tr => tr.StartTime).First());
         }
 
         public List<ServerTestRun> GetTestRuns(TestRunQueryRequest queryRequest)
@@ -423,7 +423,7 @@ namespace IDEA.TestRuns.Services
                 }
                 if (!string.IsNullOrWhiteSpace(filterConditions.Barcode))
                 {
-                    result = result.Where(tr => tr.Barcode.Equals(filterConditions.Barcode)).ToList();
+                    result = result.Where(tr => string.Equals(tr.Barcode, filterConditions.Barcode)).ToList();
                 }
 
                 var testerDescriptor = filterConditions.Tester;
