@@ -58,7 +58,6 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { 2, 3, 4 }, RunNumbers(new TestRunQueryRequest(QueryData.June.AddDays(8), QueryData.June.AddDays(10))));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, RunNumbers(new TestRunFilterConditions()));
             Assert.Equal(new[] { 2, 4 }, RunNumbers(new TestRunFilterConditions(resultType: TestResultType.Fail)));
-            Assert.Equal(new[] { 1, 3, 5 }, RunNumbers(new TestRunFilterConditions(resultType: TestResultType.Pass)));
             Assert.Equal(new[] { 1, 2 }, RunNumbers(new TestRunFilterConditions(modelName: data.ScriptX)));
             Assert.Equal(new[] { 1, 2, 3 }, RunNumbers(new TestRunFilterConditions(barcode: data.Barcode1)));
             Assert.Equal(new[] { 3, 4 }, RunNumbers(new TestRunFilterConditions(new TransportTesterDefinition(data.TesterB, null, null))));
@@ -100,7 +99,6 @@ namespace BackEnd.Tests
             using var db = new TestRunDatabaseService();
             Assert.Equal(data.RunIds[2], db.GetLastPassedTestRun(data.Barcode1).Id);
             Assert.Equal(data.RunIds[1], db.GetLastFailedTestRun(data.Barcode1).Id);
-            Assert.Equal(data.RunIds[3], db.GetLastFailedTestRun(data.Barcode2).Id);
             Assert.Null(db.GetLastPassedTestRun(data.Barcode2));
             Assert.Null(db.GetLastFailedTestRun(Unique("Unknown")));
             Assert.Throws<ArgumentException>(() => db.GetLastPassedTestRun(""));

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
-using IDEA.Databases;
 using Serilog;
 using IDEA.TestRuns.DB;
 
