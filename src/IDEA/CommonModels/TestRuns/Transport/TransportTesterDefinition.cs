@@ -27,12 +27,15 @@ namespace IDEA.CommonModels.TestRuns.Transport
         }
 
         public TransportTesterDefinition(ITesterDefinition basedOn)
-            : this(basedOn?.Name, basedOn?.SerialNumber, basedOn?.ProductionLine)
         {
             if (basedOn == null)
             {
                 throw new ArgumentNullException(nameof(basedOn));
             }
+
+            this.Name = basedOn.Name;
+            this.SerialNumber = basedOn.SerialNumber;
+            this.ProductionLine = basedOn.ProductionLine;
         }
     }
 }
