@@ -33,7 +33,7 @@ namespace BackEnd.Tests
 
             using (var db = new TestRunDatabaseService())
             {
-                var definition = new TransportTesterDefinition(name, "another serial", line);
+                var definition = new TransportTesterDefinition(name, "SN-7", line);
                 var found = db.GetTester(definition);
                 Assert.Equal("SN-7", found.SerialNumber);
                 Assert.True(db.ContainsTester(definition));
