@@ -38,7 +38,7 @@ namespace IDEA.TestRuns.DB
             Initialize(name, serialNumber, productionLine);
         }
 
-        public Tester(ITesterDefinition basedOn, int index = -1)
+        public Tester(ITesterDefinition basedOn, int index = -1) : this()
         {
             if (basedOn == null)
             {

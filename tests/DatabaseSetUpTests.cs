@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using IDEA.TestRuns.DB;
 using IDEA.TestRuns.DB.Services;
@@ -64,10 +65,15 @@ namespace BackEnd.Tests
             Assert.Throws<ArgumentNullException>(() => factory.CreateDbContext(Array.Empty<string>()));
 
             TestData.DropDatabase();
+            var output = Console.Out;
+            var console = new StringWriter();
+            Console.SetOut(console);
             using (var db = factory.CreateDbContext(new[] { Settings.ConnectionString }))
             {
                 db.Database.Migrate();
             }
+            Console.SetOut(output);
+            Assert.DoesNotContain("password", console.ToString(), StringComparison.OrdinalIgnoreCase);
 
             using var context = new TestRunDbContext();
             Assert.Equal(context.Database.GetMigrations(), context.Database.GetAppliedMigrations());

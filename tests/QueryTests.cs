@@ -62,6 +62,10 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { 1, 2, 3 }, RunNumbers(new TestRunFilterConditions(barcode: data.Barcode1)));
             Assert.Equal(new[] { 3, 4 }, RunNumbers(new TestRunFilterConditions(new TransportTesterDefinition(data.TesterB, null, null))));
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, RunNumbers(new TestRunFilterConditions(new TransportTesterDefinition(Unique("Nobody"), null, null))));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, RunNumbers(new TestRunQueryRequest { DateFrom = QueryData.June, DateTo = QueryData.June.AddDays(29) }));
+
+            using var db = new TestRunDatabaseService();
+            Assert.Throws<ArgumentNullException>(() => db.GetTestRuns(null));
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace BackEnd.Tests
 
                 Assert.Equal((name, "SN-7", line), (first.Name, first.SerialNumber, first.ProductionLine));
                 Assert.Equal(name + " (2)", second.Name);
+                Assert.Empty(second.TestRuns);
                 Assert.Equal(name, kept.Name);
                 Assert.Equal(name + " (3)", notAdded.Name);
                 db.SaveContextChanges();

@@ -15,7 +15,7 @@ namespace IDEA.TestRuns.DB.Migrations
     public class FirstMigration : Migration
     {
         /// <summary>
-        /// The script saves the session's unique checks, foreign key checks and SQL mode, then
+        /// The script saves the session's unique checks, foreign key checks, SQL mode and autocommit, then
         /// restores them at the end, so the settings used while creating the tables don't linger on
         /// the connection. Each CREATE uses IF NOT EXISTS, so tables already present are left as
         /// they are. Table names carry no schema prefix, so they go into whichever database the
@@ -28,7 +28,7 @@ namespace IDEA.TestRuns.DB.Migrations
                                     SET @OLD_UNIQUE_CHECKS=@@UNIQUE_CHECKS, UNIQUE_CHECKS=0;
                                     SET @OLD_FOREIGN_KEY_CHECKS=@@FOREIGN_KEY_CHECKS, FOREIGN_KEY_CHECKS=0;
                                     SET @OLD_SQL_MODE=@@SQL_MODE, SQL_MODE='ONLY_FULL_GROUP_BY,STRICT_TRANS_TABLES,NO_ZERO_IN_DATE,NO_ZERO_DATE,ERROR_FOR_DIVISION_BY_ZERO,NO_ENGINE_SUBSTITUTION';
-                                    SET AUTOCOMMIT = 0;
+                                    SET @OLD_AUTOCOMMIT=@@AUTOCOMMIT, AUTOCOMMIT = 0;
 
                                     START TRANSACTION;
 
@@ -132,7 +132,8 @@ namespace IDEA.TestRuns.DB.Migrations
 
                                     SET SQL_MODE=@OLD_SQL_MODE;
                                     SET FOREIGN_KEY_CHECKS=@OLD_FOREIGN_KEY_CHECKS;
-                                    SET UNIQUE_CHECKS=@OLD_UNIQUE_CHECKS;";
+                                    SET UNIQUE_CHECKS=@OLD_UNIQUE_CHECKS;
+                                    SET AUTOCOMMIT=@OLD_AUTOCOMMIT;";
 
         /// <summary>
         /// suppressTransaction false keeps the script inside the migration transaction. The script

@@ -33,7 +33,7 @@ namespace IDEA.TestRuns.DB.Migrations
                                    SET @OLD_FOREIGN_KEY_CHECKS=@@FOREIGN_KEY_CHECKS, FOREIGN_KEY_CHECKS=0;
                                    SET @OLD_SQL_MODE=@@SQL_MODE, SQL_MODE='ONLY_FULL_GROUP_BY,STRICT_TRANS_TABLES,NO_ZERO_IN_DATE,NO_ZERO_DATE,ERROR_FOR_DIVISION_BY_ZERO,NO_ENGINE_SUBSTITUTION';
                                    
-                                   SET AUTOCOMMIT = 0;
+                                   SET @OLD_AUTOCOMMIT=@@AUTOCOMMIT, AUTOCOMMIT = 0;
                                    
                                    START TRANSACTION;
 
@@ -75,7 +75,8 @@ namespace IDEA.TestRuns.DB.Migrations
                                    
                                    SET SQL_MODE=@OLD_SQL_MODE;
                                    SET FOREIGN_KEY_CHECKS=@OLD_FOREIGN_KEY_CHECKS;
-                                   SET UNIQUE_CHECKS=@OLD_UNIQUE_CHECKS;", false);
+                                   SET UNIQUE_CHECKS=@OLD_UNIQUE_CHECKS;
+                                   SET AUTOCOMMIT=@OLD_AUTOCOMMIT;", false);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Design;
+using MySql.Data.MySqlClient;
 using System;
 
 
@@ -26,8 +27,8 @@ namespace IDEA.TestRuns.DB.Services
 
             string connectionString = args[0];
 
-            // The full connection string, credentials included, is written to the console.
-            Console.WriteLine("Connection string is " + connectionString);
+            // The connection string is written to the console without its password.
+            Console.WriteLine("Connection string is " + new MySqlConnectionStringBuilder(connectionString) { Password = null }.ConnectionString);
 
             DbContextOptionsBuilder<TestRunDbContext> optionsBuilder = new DbContextOptionsBuilder<TestRunDbContext>();
 

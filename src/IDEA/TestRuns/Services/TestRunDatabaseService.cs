@@ -408,7 +408,7 @@ namespace IDEA.TestRuns.Services
 
                 // --- Filtering by conditions ---
 
-                var filterConditions = queryRequest.ComplexConditions;
+                var filterConditions = queryRequest.ComplexConditions ?? TestRunFilterConditions.DefaultTestRunConditions;
 
                 if (filterConditions.ResultType != TestResultType.Any)
                 {
@@ -445,7 +445,7 @@ namespace IDEA.TestRuns.Services
             catch (Exception e)
             {
                 Console.WriteLine("An error occurred getting test runs results: " + e.Message);
-                return null;
+                throw;
             }
         }
 
