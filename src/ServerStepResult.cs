@@ -101,7 +101,7 @@ namespace IDEA.TestRuns.DB
             Details = basedOn.Details;
             Attempts = basedOn.Attempts;
 
-            this.DurationInSeconds = Math.Round(basedOn.DurationInSeconds, 4);
+            this.DurationInSeconds = Math.Round(basedOn.DurationInSeconds, _durationDigitsToRound);
             StartTime = basedOn.StartTime;
             TimeoutCondition = basedOn.TimeoutCondition;
             MaxAttemptsCondition = basedOn.MaxAttemptsCondition;

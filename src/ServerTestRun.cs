@@ -75,7 +75,7 @@ namespace IDEA.TestRuns.DB
             this.Barcode = basedOn.Barcode;
             this.StartTime = basedOn.StartTime;
             this.EndTime = basedOn.EndTime;
-            this.DurationInSeconds = Math.Round(basedOn.DurationInSeconds, 4);
+            this.DurationInSeconds = Math.Round(basedOn.DurationInSeconds, _durationDigitsToRound);
 
             this.Passed = basedOn.Passed;
 
